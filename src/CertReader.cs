@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace ObtaVio.Licensing
 {
@@ -19,6 +20,10 @@ namespace ObtaVio.Licensing
     public partial class LicenseManager
     {
         private static readonly Int32 CERT_FIND_SUBJECT_NAME = 0x00020007;
+        private static readonly Int32 CERT_STORE_PROV_SYSTEM = 10;
+        private static readonly Int32 CERT_SYSTEM_STORE_CURRENT_USER = 0x10000;
+        private static readonly Int32 X509_ASN_ENCODING = 1;
+        private static readonly Int32 CERT_X500_NAME_STR = 3;
 
         [DllImport("crypt32.dll")]
         private static extern IntPtr CertOpenStore(
@@ -99,6 +104,39 @@ namespace ObtaVio.Licensing
             Marshal.Copy(data, dataBytes, 0, dataBytes.Length);
             Marshal.FreeHGlobal(data);
             return Encoding.ASCII.GetString(dataBytes);
+        }
+
+        /// <summary>
+        /// Fills Licenses from every certificate in the current user's "MY" store whose subject is
+        /// "CN=" + CompanyName; each one's data is a ProductDataContainer in JSON.
+        /// </summary>
+        private void GetCertificates()
+        {
+            Licenses = new List<ProductData>();
+
+            IntPtr storeName = Marshal.StringToHGlobalUni("MY");
+            IntPtr store = CertOpenStore(new IntPtr(CERT_STORE_PROV_SYSTEM), 0, IntPtr.Zero, CERT_SYSTEM_STORE_CURRENT_USER, storeName);
+            Marshal.FreeHGlobal(storeName);
+
+            String subject = "CN=" + CompanyName;
+            IntPtr size;
+            String error;
+            CertStrToName(X509_ASN_ENCODING, subject, CERT_X500_NAME_STR, IntPtr.Zero, IntPtr.Zero, out size, out error);
+            IntPtr encoded = Marshal.AllocHGlobal(size.ToInt32());
+            CertStrToName(X509_ASN_ENCODING, subject, CERT_X500_NAME_STR, IntPtr.Zero, encoded, out size, out error);
+
+            IntPtr blob = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CERT_NAME_BLOB)));
+            Marshal.StructureToPtr(new CERT_NAME_BLOB { size = size.ToInt32(), data = encoded }, blob, false);
+
+            IntPtr context = IntPtr.Zero;
+            while ((context = CertFindCertificateInStore(store, X509_ASN_ENCODING, 0, CERT_FIND_SUBJECT_NAME, blob, context)) != IntPtr.Zero)
+            {
+                Licenses.Add(JsonConvert.DeserializeObject<ProductDataContainer>(GetData(context)).data);
+            }
+
+            Marshal.FreeHGlobal(blob);
+            Marshal.FreeHGlobal(encoded);
+            CertCloseStore(store, 0);
         }
 
         /// <summary>

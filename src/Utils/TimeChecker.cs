@@ -28,14 +28,19 @@ namespace ObtaVio.Licensing.Utils {
     public class TimeChecker {
         HttpClient httpClient = new HttpClient();
 
+        /// <summary>
+        /// The time service that IsTimeValid asks.
+        /// </summary>
+        public String TimeServerUrl { get; set; } = "https://worldtimeapi.org/api/timezone/Etc/GMT";
+
         public Boolean IsTimeValid() {
             HttpResponseMessage response = null;
             try {
                 int retries = 0;
-                // Repeats the request until it returns 200 OK, up to about ten extra attempts with
-                // no delay between them.
+                // Repeats the request until it returns 200 OK, up to ten extra attempts with no
+                // delay between them.
                 do {
-                    var getTask = httpClient.GetAsync("https://worldtimeapi.org/api/timezone/Etc/GMT");
+                    var getTask = httpClient.GetAsync(TimeServerUrl);
                     getTask.Wait();
                     response = getTask.Result;
 
@@ -45,7 +50,7 @@ namespace ObtaVio.Licensing.Utils {
 
                 } while(retries++ < 10);
 
-                if(retries >= 10) {
+                if(response.StatusCode != System.Net.HttpStatusCode.OK) {
                 throw new TimeCheckException("Could not connect to time server");
                 }
             }
