@@ -201,9 +201,9 @@ namespace ObtaVio.Licensing
         /// </summary>
         public void VerifyProducts()
         {
-            var licensesToRescheck = Licenses.Any(l => l.ShouldCheckTime);
+            var shouldCheckTime = Licenses.Any(l => l.ShouldCheckTime);
 
-            if (licensesToRescheck)
+            if (shouldCheckTime)
             {
                 var isValid = true;
 
@@ -224,9 +224,9 @@ namespace ObtaVio.Licensing
                 }
             }
 
-            var shouldCheckPeriodiclly = Licenses.Any(license => license.ShouldCheckPeriodically);
+            var shouldCheckPeriodically = Licenses.Any(license => license.ShouldCheckPeriodically);
 
-            if (shouldCheckPeriodiclly)
+            if (shouldCheckPeriodically)
             {
 
                 // A due time of 0 runs the first server check at once on a thread-pool thread,
