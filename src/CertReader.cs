@@ -176,8 +176,7 @@ namespace ObtaVio.Licensing
         public bool HasAttribute(LicenseAttribute attribute) {
             foreach (var license in Licenses)
             {
-                // object.Equals on boxed Guids compares values, not references.
-                if(license.Attributes.Any(a => object.Equals(a, attribute.AttributeId))) {
+                if(license.Attributes.Any(a => a == attribute.AttributeId)) {
                     return true;
                 }
             }
